@@ -71,6 +71,7 @@ public class AndroidManager : MonoBehaviour
 
     public void requestUpdateCallback(string str)
     {
+        _updateUrl = str;
     }
 
     public void DownloadNewVersionApp(Action<string> callback)

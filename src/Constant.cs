@@ -1,6 +1,7 @@
 using UnityEngine;
 public class Constant
 {
+    public enum code { 成功 = 1000, 数据格式错误 = 1002 }
     /// <summary>
     /// 存放资源文件的路径
     /// </summary>

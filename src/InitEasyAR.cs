@@ -21,6 +21,7 @@ public class InitEasyAR : MonoBehaviour
 
     void Start()
     {
+        BuildEasyAR();
     }
 
 	/// <summary>

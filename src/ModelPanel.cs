@@ -697,7 +697,7 @@ public class ModelPanel : MonoBehaviour
 
     void removeTimeListener()
     {
-        Timing.Instance.RemoveTimingEvent("playanim");
+        Timing.Instance.RemoveTimingEvent("playAnim");
         Timing.Instance.RemoveTimingEvent("AnimFinished");
         Timing.Instance.RemoveTimingEvent("readIntroduce");
         Timing.Instance.RemoveTimingEvent("readIntroduce2");
