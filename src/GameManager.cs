@@ -518,7 +518,7 @@ public class GameManager : UnitySingleton<GameManager> {
                 Debug.Log("need delete:" + path);
                 if (Directory.Exists(path))
                 {
-                    _initEasyAr.UnloadFirstTargets(newList[newList.Length - 1]);
+                    _initEasyAr.UnloadFirstTargets(newList[newList.Length - 1] + "_0");
                     Directory.Delete(path, true);
                 }
                 data = _curLocalIsbn;

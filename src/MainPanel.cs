@@ -92,28 +92,27 @@ public class MainPanel : MonoBehaviour {
 			if (_bIsClicked) {
 				return;
 			}
-			ChangeTypePanel (BookInfo.Type.Card);
-			
 			_bIsClicked = true;
 			Timing.Instance.AddTimingEvent ("buttonSafe", btSafeTime, () => _bIsClicked = false);
+			ChangeTypePanel (BookInfo.Type.Card);
 		});
 		MyUtils.AddButtonListener (_lowButtons.Find ("model"), () => {
 
 			if (_bIsClicked) {
 				return;
 			}
-			ChangeTypePanel (BookInfo.Type.Model);
 			_bIsClicked = true;
 			Timing.Instance.AddTimingEvent ("buttonSafe", btSafeTime,  () => _bIsClicked = false);
+			ChangeTypePanel (BookInfo.Type.Model);
 		});
 		MyUtils.AddButtonListener (_lowButtons.Find ("book"), () => {
 			
 			if (_bIsClicked) {
 				return;
 			}
-			ChangeTypePanel (BookInfo.Type.Book);
 			_bIsClicked = true;
 			Timing.Instance.AddTimingEvent ("buttonSafe", btSafeTime, () => _bIsClicked = false);
+			ChangeTypePanel (BookInfo.Type.Book);
 		});
 
 		MyUtils.AddButtonListener (_animation.transform.Find ("Button"), () => {
@@ -146,9 +145,9 @@ public class MainPanel : MonoBehaviour {
 				return;
 			}
 
-			ChangeTypePanel (BookInfo.Type.Card);
 			_bIsClicked = true;
 			Timing.Instance.AddTimingEvent ("buttonSafe", btSafeTime, () => _bIsClicked = false);
+			ChangeTypePanel (BookInfo.Type.Card);
 		});
 		MyUtils.AddButtonListener (_leftButtons.Find ("model"), () => {
 
@@ -156,9 +155,9 @@ public class MainPanel : MonoBehaviour {
 				return;
 			}
 
-			ChangeTypePanel (BookInfo.Type.Model);
 			_bIsClicked = true;
 			Timing.Instance.AddTimingEvent ("buttonSafe", btSafeTime, () => _bIsClicked = false);
+			ChangeTypePanel (BookInfo.Type.Model);
 		});
 		MyUtils.AddButtonListener (_leftButtons.Find ("book"), () => {
 
@@ -166,9 +165,9 @@ public class MainPanel : MonoBehaviour {
 				return;
 			}
 
-			ChangeTypePanel (BookInfo.Type.Book);
 			_bIsClicked = true;
 			Timing.Instance.AddTimingEvent ("buttonSafe", btSafeTime, () => _bIsClicked = false);
+			ChangeTypePanel (BookInfo.Type.Book);
 		});
 
 		_acList [0] = Resources.Load<AudioClip>("Audio/cardStart");
