@@ -346,8 +346,11 @@ public class ModelTests
         Assert.True(panel.GoScan.activeSelf);
         Assert.False(panel.GoModel.activeSelf);
 
+        App.See(Book + "-3");
         App.See(Book + "-2");
         Transform model = panel.GoModel.transform.Find(Book + "_2(Clone)");
+        PlayerLoop.Run(0.2f);
+        Assert.False(model.GetChild(0).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("anim"));
         Assert.True(panel.GoModel.activeSelf && !panel.GoScan.activeSelf);
         Assert.Equal(new Vector3(0, 30, 0), model.localPosition);
         Assert.Equal(Vector3.one * 120, model.localScale);
