@@ -29,7 +29,6 @@ namespace DragonBones
 
         // The animation started last (still shown after it completes).
         public string lastAnimationName { get; private set; }
-        public bool isPlaying { get { return playing != null; } }
 
         // Replaces the running animation, which then sends no COMPLETE.
         public AnimationState Play(string name)

@@ -51,10 +51,9 @@ namespace EasyAR
     public class CameraDeviceBehaviour : CameraDeviceBaseBehaviour
     {
         public DeviceType CameraDeviceType { get; set; }
-        public bool IsOpened { get; private set; }
 
-        public bool OpenAndStart() { IsOpened = true; return true; }
-        public bool StopAndClose() { IsOpened = false; return true; }
+        public bool OpenAndStart() { return true; }
+        public bool StopAndClose() { return true; }
     }
 
     public class ImageTrackerBehaviour : MonoBehaviour

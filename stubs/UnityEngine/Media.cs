@@ -72,7 +72,6 @@ namespace UnityEngine
         float _start, _pos, _oneShotEnd = -1f;
 
         public bool loop;
-        public float volume = 1f;
 
         // Assigning a clip stops the source, as in Unity.
         public AudioClip clip { get { return _clip; } set { _clip = value; _playing = false; _pos = 0f; } }
@@ -193,12 +192,10 @@ namespace UnityEngine
         }
 
         public string deviceName { get; private set; }
-        public bool isPlaying { get; private set; }
         public int videoRotationAngle { get { return 0; } }
         public bool videoVerticallyMirrored { get { return false; } }
 
-        public void Play() { isPlaying = true; Refresh(); }
-        public void Stop() { isPlaying = false; }
+        public void Play() { Refresh(); }
 
         // Bottom row first, as Unity gives it. The array is shared between calls for the same picture.
         public Color32[] GetPixels32() { return Refresh().Pixels; }

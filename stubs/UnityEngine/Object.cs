@@ -204,7 +204,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(string methodName) { PlayerLoop.StopRoutines(this, methodName); }
-        public void StopAllCoroutines() { PlayerLoop.StopRoutines(this, null); }
     }
 
     public class Transform : Component

@@ -136,9 +136,7 @@ namespace UnityEngine
 
         public static string GetString(string key, string defaultValue = "") { return Get(key) as string ?? defaultValue; }
         public static int GetInt(string key, int defaultValue = 0) { object v = Get(key); return v is int ? (int)v : defaultValue; }
-        public static bool HasKey(string key) { return Get(key) != null; }
         public static void DeleteAll() { lock (_lock) { Load(); _values.Clear(); Write(); } }
-        public static void Save() { lock (_lock) { Load(); Write(); } }
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
