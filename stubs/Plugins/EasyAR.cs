@@ -1,10 +1,9 @@
 // Stand-in for EasyAR (the AR SDK): refuses every licence key, recognises nothing from camera frames; the phone side (Phone) says what the camera sees.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
+using LitJson;
 using UnityEngine;
 
 namespace EasyAR
@@ -87,35 +86,12 @@ namespace EasyAR
     {
         public static List<ImageTarget> LoadListFromJsonString(string json, StorageType type)
         {
-            return Load(json, type, null);
-        }
-
-        public static List<ImageTarget> LoadListFromJsonFile(string path, StorageType type)
-        {
-            string file = Resolve(path, type, null);
-            if (!File.Exists(file))
-            {
-                Debug.Log("EasyAR: target json not found: " + path);
-                return new List<ImageTarget>();
-            }
-            return Load(File.ReadAllText(file), type, Path.GetDirectoryName(file));
-        }
-
-        static List<ImageTarget> Load(string json, StorageType type, string dir)
-        {
             var list = new List<ImageTarget>();
             try
             {
-                var root = new Json(json).Parse() as Dictionary<string, object>;
-                var images = root != null && root.ContainsKey("images") ? root["images"] as List<object> : null;
-                if (images == null) throw new FormatException("no \"images\" array");
-                foreach (var o in images.OfType<Dictionary<string, object>>())
-                {
-                    object image, name;
-                    o.TryGetValue("image", out image);
-                    o.TryGetValue("name", out name);
-                    list.Add(new ImageTarget { Name = name as string, Image = image == null ? null : Resolve((string)image, type, dir) });
-                }
+                JsonData images = JsonMapper.ToObject(json)["images"];
+                for (int i = 0; i < images.Count; i++)
+                    list.Add(new ImageTarget { Name = images[i]["name"].ToString(), Image = images[i]["image"].ToString() });
             }
             catch (Exception e)
             {
@@ -124,14 +100,9 @@ namespace EasyAR
             return list;
         }
 
-        // Absolute paths are kept; a relative one is under the json file's folder, persistentDataPath (App)
-        // or the app's folder (Assets).
-        static string Resolve(string path, StorageType type, string dir)
+        public static List<ImageTarget> LoadListFromJsonFile(string path, StorageType type)
         {
-            if (string.IsNullOrEmpty(path) || Path.IsPathRooted(path)) return path;
-            if (type == StorageType.App) return Path.Combine(Application.persistentDataPath, path);
-            if (type == StorageType.Assets) return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path);
-            return dir == null ? path : Path.Combine(dir, path);
+            return LoadListFromJsonString(File.Exists(path) ? File.ReadAllText(path) : string.Empty, type);
         }
     }
 
@@ -240,110 +211,6 @@ namespace EasyAR
             if (t == null || !t.gameObject.activeInHierarchy) return;
             found.AddRange(t.gameObject.GetComponents<T>().Where(b => b != null && b.enabled));
             for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), found);
-        }
-    }
-
-    // A small JSON reader: objects, arrays, strings with escapes, numbers, true/false/null.
-    class Json
-    {
-        readonly string s;
-        int i;
-        public Json(string text) { s = text ?? ""; }
-
-        public object Parse()
-        {
-            object v = Value();
-            Skip();
-            if (i < s.Length) throw Error("text after the end");
-            return v;
-        }
-
-        Exception Error(string what) { return new FormatException(what + " at " + i); }
-
-        void Skip() { while (i < s.Length && char.IsWhiteSpace(s[i])) i++; }
-
-        void Expect(char c)
-        {
-            Skip();
-            if (i >= s.Length || s[i] != c) throw Error("expected '" + c + "'");
-            i++;
-        }
-
-        object Value()
-        {
-            Skip();
-            if (i >= s.Length) throw Error("unexpected end");
-            char c = s[i];
-            if (c == '{')
-            {
-                var o = new Dictionary<string, object>();
-                i++; Skip();
-                if (i < s.Length && s[i] == '}') { i++; return o; }
-                while (true)
-                {
-                    Skip();
-                    string key = Str();
-                    Expect(':');
-                    o[key] = Value();
-                    Skip();
-                    if (i < s.Length && s[i] == ',') { i++; continue; }
-                    Expect('}');
-                    return o;
-                }
-            }
-            if (c == '[')
-            {
-                var a = new List<object>();
-                i++; Skip();
-                if (i < s.Length && s[i] == ']') { i++; return a; }
-                while (true)
-                {
-                    a.Add(Value());
-                    Skip();
-                    if (i < s.Length && s[i] == ',') { i++; continue; }
-                    Expect(']');
-                    return a;
-                }
-            }
-            if (c == '"') return Str();
-            foreach (var lit in new[] { "true", "false", "null" })
-                if (string.CompareOrdinal(s, i, lit, 0, lit.Length) == 0) { i += lit.Length; return lit == "null" ? null : (object)(lit == "true"); }
-            int start = i;
-            while (i < s.Length && "+-.eE0123456789".IndexOf(s[i]) >= 0) i++;
-            double d;
-            if (i == start || !double.TryParse(s.Substring(start, i - start), NumberStyles.Float, CultureInfo.InvariantCulture, out d))
-                throw Error("unexpected character");
-            return d;
-        }
-
-        string Str()
-        {
-            if (i >= s.Length || s[i] != '"') throw Error("expected a string");
-            i++;
-            var b = new StringBuilder();
-            while (true)
-            {
-                if (i >= s.Length) throw Error("unterminated string");
-                char c = s[i++];
-                if (c == '"') return b.ToString();
-                if (c != '\\') { b.Append(c); continue; }
-                if (i >= s.Length) throw Error("unterminated string");
-                char e = s[i++];
-                switch (e)
-                {
-                    case 'n': b.Append('\n'); break;
-                    case 't': b.Append('\t'); break;
-                    case 'r': b.Append('\r'); break;
-                    case 'b': b.Append('\b'); break;
-                    case 'f': b.Append('\f'); break;
-                    case 'u':
-                        if (i + 4 > s.Length) throw Error("bad \\u escape");
-                        b.Append((char)int.Parse(s.Substring(i, 4), NumberStyles.HexNumber));
-                        i += 4;
-                        break;
-                    default: b.Append(e); break; // \" \\ \/
-                }
-            }
         }
     }
 }
