@@ -364,9 +364,13 @@ public class GameManager : UnitySingleton<GameManager> {
         UnitySingleton<AudioManager>.Instance.PlaySound(Resources.Load<AudioClip>("Audio/download"));
         UnitySingleton<WWWUtils>.Instance.DownLoad(url, delegate(WWW www)
         {
-            if (www.bytes != null)
+            if (www.error == null)
             {
                 convertZip(www.bytes);
+            }
+            else
+            {
+                CloudTarget.StartTrack();
             }
         }, delegate(float progress)
         {
@@ -407,7 +411,8 @@ public class GameManager : UnitySingleton<GameManager> {
         if (!File.Exists(path + "/config.json"))
         {
             Debug.Log("该书籍jsonp配置表存在错误！");
-            downloadRes(isbn);
+            Directory.Delete(Constant.RES_ADDRESS + isbn, true);
+            getBookInfo(isbn);
             CloudTarget.StartTrack();
             return;
         }

@@ -66,21 +66,21 @@ public class InitEasyAR : MonoBehaviour
 
     public void Unload()
     {
-        // Lists and the "Target" parent are cleared only when at least one target was bound to a
-        // tracker.
+        // Targets bound to the tracker are unloaded; the lists and the "Target" parent are
+        // cleared even when no target was valid.
         if (_ARTracker != null && _imgTargets.Count > 0)
         {
             for (int i = 0; i < _imgTargets.Count; i++)
             {
                 _ARTracker.UnloadImageTargetBehaviour(_imgTargets[i]);
             }
-            _imgTargets.Clear();
-            _targetList.Clear();
-            _totalTargetList.Clear();
-
-            if (_targetsParent != null)
-                DestroyImmediate(_targetsParent);
         }
+        _imgTargets.Clear();
+        _targetList.Clear();
+        _totalTargetList.Clear();
+
+        if (_targetsParent != null)
+            DestroyImmediate(_targetsParent);
     }
     //加载目标(传json字符串)
     private void LoadTargetByJsonString(string json)

@@ -73,6 +73,7 @@ public class Login : MonoBehaviour {
             }
             else if (code == (int)Constant.code.数据格式错误)
             {
+                Timing.Instance.RemoveTimingEventsByBelong("Login");
                 startLogin();
                 Log.Debug(json["desc"].ToString());
             }
@@ -93,12 +94,15 @@ public class Login : MonoBehaviour {
             form.AddField("id", _appId);
             UnitySingleton<WWWUtils>.Instance.SendHttpRequest(Constant.HTTP_GET_APPSTORE_INFO, form, delegate (int code, JsonData json)
             {
+                if (json["results"].Count > 0)
+                {
                     _lastVer = json["results"][0]["version"].ToString();
                     int LastVersionCode = int.Parse(_lastVer.Replace(".", string.Empty));
 
                     _updateUrl = Constant.HTTP_JUMP_APP_STORE + _appId;
 
                     CompareVersion(LastVersionCode);
+                }
             });
         }
 
@@ -128,7 +132,7 @@ public class Login : MonoBehaviour {
         }
 
         Debug.Log("LastVersionCode:" + versionCode);
-        if (currentVersion < versionCode)
+        if (new System.Version(Application.version) < new System.Version(_lastVer))
         {
             UnitySingleton<GameManager>.Instance.CloudTarget.PauseTrack();
             showUpdateWindow();

@@ -354,8 +354,8 @@ public class MainPanel : MonoBehaviour {
 		// end, and the transition animation choice below depends on that order.
 		if (UnitySingleton<GameManager>.Instance.GetCurrentBookType () == BookInfo.Type.Card) {
 
-			_leftCardPic.DOKill ();
-			_rightCardPic.DOKill ();
+			_leftCardPic.transform.DOKill ();
+			_rightCardPic.transform.DOKill ();
 		}
 		if (UnitySingleton<GameManager>.Instance.GetCurrentBookType () == BookInfo.Type.Model) {
 
@@ -526,8 +526,8 @@ public class MainPanel : MonoBehaviour {
 	}
 
 	public void StopCardAnim(){
-		_leftCardPic.DOKill ();
-		_rightCardPic.DOKill ();
+		_leftCardPic.transform.DOKill ();
+		_rightCardPic.transform.DOKill ();
 		_leftCardPic.transform.localScale = _reLeftSize ;
 		_rightCardPic.transform.localScale = _reRightSize ;
 	}

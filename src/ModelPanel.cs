@@ -207,14 +207,15 @@ public class ModelPanel : MonoBehaviour
             return;
         }
 
-        // Unknown ids leave the current model and _curWord untouched.
-        _curInfo = GetModelInfoByIsbn(word);
-        if (_curInfo == null)
+        // Unknown ids leave the current model, _curInfo and _curWord untouched.
+        ModelInfo info = GetModelInfoByIsbn(word);
+        if (info == null)
         {
             Debug.Log("找不到该卡片数据————————" + word);
             return;
         }
 
+        _curInfo = info;
         _curWord = word;
         UnitySingleton<AudioManager>.Instance.StopAllSound();
         GoScan.SetActive(false);

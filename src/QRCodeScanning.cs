@@ -34,14 +34,19 @@ public class QRCodeScanning : MonoBehaviour {
     public BookCityPanel BookCityPanel;
 
     /// <summary>
-    /// Written by the decode thread and read by Update; while it is non-empty, Update sends a check
-    /// every interval until it is cleared two seconds after a server reply.
+    /// Written by the decode thread and read by Update, which sends one check for it; it is cleared
+    /// two seconds after a server reply.
     /// </summary>
     string _isbn = string.Empty;
 
     /// <summary>
-    /// Placeholder frame size, replaced by checkSize with the camera's swapped height and width on
-    /// the first Update.
+    /// 已发送查询，等待回复或关闭
+    /// </summary>
+    bool _checking;
+
+    /// <summary>
+    /// Placeholder frame size, replaced by checkSize with the camera's width and height on the first
+    /// Update.
     /// </summary>
     int _texW = 1280;
     int _texH = 720;
@@ -113,9 +118,8 @@ public class QRCodeScanning : MonoBehaviour {
             {
                 devID = 0;
             }
-            string devName = devices[devID].name;
+            string devName = devID == -1 ? null : devices[devID].name;
             _webCamTexture = new WebCamTexture(devName, 750, 1334);
-            _webCamTexture.Play();
 
             _barcodeReader = new BarcodeReader
             {
@@ -129,7 +133,11 @@ public class QRCodeScanning : MonoBehaviour {
             _inited = true;
         }
 
-        // OnDestroy aborts this thread; enabling again starts a fresh one.
+        // OnDestroy aborts this thread and stops the camera; enabling again starts both afresh,
+        // without the code or the frame of the last scan.
+        _isbn = string.Empty;
+        _rawColor = null;
+        _webCamTexture.Play();
         _thread = new Thread(scanQRCode);
         _thread.Start();
     }
@@ -179,19 +187,20 @@ public class QRCodeScanning : MonoBehaviour {
         if (_checked > 15)//尝试矫正15次
             return;
 
-        // Width and height are swapped, treating the frame as turned a quarter turn on screen.
-        _texH = _webCamTexture.width;
-        _texW = _webCamTexture.height;
+        // The decoder reads the frame as it is; the screen shows it turned a quarter turn, so its
+        // height is laid across the screen's width.
+        _texW = _webCamTexture.width;
+        _texH = _webCamTexture.height;
 
-        float scaleX = _scW / (float)_texW;
-        float scaleY = _scH / (float)_texH;
+        float scaleX = _scW / (float)_texH;
+        float scaleY = _scH / (float)_texW;
 
         _rawImg.transform.rotation = Quaternion.AngleAxis(_webCamTexture.videoRotationAngle, -Vector3.forward);
         bool vMirrored = _webCamTexture.videoVerticallyMirrored;
 
         _rawImg.SetNativeSize();
 
-        // The larger factor fills the screen and crops the other axis; a 720x1280 frame on
+        // The larger factor fills the screen and crops the other axis; a 1280x720 frame on
         // 1080x2340 gives 1.5 and about 1.83, so 1.83 is used.
         if (scaleX > scaleY)
         {
@@ -272,8 +281,9 @@ public class QRCodeScanning : MonoBehaviour {
             _rawColor = _webCamTexture.GetPixels32();
             checkSize();
 
-            if (!string.IsNullOrEmpty(_isbn))
+            if (!string.IsNullOrEmpty(_isbn) && !_checking)
             {
+                _checking = true;
                 existBook(_isbn);
             }
 
@@ -287,8 +297,8 @@ public class QRCodeScanning : MonoBehaviour {
     }
 
     /// <summary>
-    /// Also called directly by the back button and by the server reply, to stop the thread and
-    /// cancel the pending timer.
+    /// Also called directly by the back button and by the server reply, to stop the thread and the
+    /// camera, allow the next check and cancel the pending timer.
     /// </summary>
     void OnDestroy()
     {
@@ -296,6 +306,12 @@ public class QRCodeScanning : MonoBehaviour {
         {
             _thread.Abort();
         }
+
+        if (_webCamTexture != null)
+        {
+            _webCamTexture.Stop();
+        }
+        _checking = false;
 
         Timing.Instance.RemoveTimingEvent("QRCodeScanning");
     }

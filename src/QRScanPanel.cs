@@ -56,6 +56,7 @@ public class QRScanPanel : MonoBehaviour {
         UnitySingleton<GameManager>.Instance.MainPanel.LowPanel.gameObject.SetActive(true);
 
         Timing.Instance.RemoveTimingEvent("QRScan");
+        Timing.Instance.RemoveTimingEvent("activeSucceed");
         // Destroy takes effect at frame end, so the restore calls below still run.
         Destroy(gameObject);
 

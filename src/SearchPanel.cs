@@ -150,6 +150,7 @@ public class SearchPanel : MonoBehaviour {
         yield return new WaitForEndOfFrame();
         Texture2D ScreenShot = ScreenCapture.CaptureScreenshotAsTexture();
         byte[] bytes = ScreenShot.EncodeToJPG();
+        Destroy(ScreenShot);
         if (bytes == null)
         {
             Debug.Log("截图失败");

@@ -133,8 +133,8 @@ public class TimingInfo
         Time -= deltaTime;
         if (Time <= 0)
         {
-            Callback();
             Timing.Instance.RemoveTimingEvent(Key);
+            Callback();
         }
     }
 

@@ -92,6 +92,8 @@ public class WWWUtils : UnitySingleton<WWWUtils>
 		if (www.error != null)
 		{
 			Debug.Log("www download error:" + www.error);
+			// The callback reads www.error to learn that the download failed.
+			callback(www);
 		}
 		else
 		{

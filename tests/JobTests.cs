@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -47,6 +48,8 @@ public class SignInTests
         Login login = App.Find("Login").GetComponent<Login>();
         key.SetValue(login, "0123456789abcdef");
         Assert.True(App.Until(() => App.Count("数据格式错误") >= 2));
+        FieldInfo belong = typeof(Timing).GetField("TimingListBelong", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.Single(((Dictionary<string, List<TimingInfo>>)belong.GetValue(Timing.Instance))["Login"]);
         key.SetValue(login, "YOUR_AES_KEY_16B");
         Assert.True(App.Until(() => !App.Find("MainPanel/LowPanel/mask").activeSelf));
     }
@@ -106,6 +109,22 @@ public class UpdateTests
         {
             App.UseServer(App.Server);
             server.Stop();
+        }
+
+        // 0.11.0 is older than the app's 1.0.0, though its digits make the larger number.
+        BookServer older = new BookServer(BookServer.GetFreePort(), "0.11.0");
+        older.Start();
+        App.UseServer(older);
+        try
+        {
+            App.SignIn();
+            Assert.True(App.Until(() => App.Logged("LastVersionCode:110")));
+            Assert.Equal(0, App.Find("MainPanel/HighPanel").transform.childCount);
+        }
+        finally
+        {
+            App.UseServer(App.Server);
+            older.Stop();
         }
     }
 }
@@ -221,6 +240,40 @@ public class BookTests
     }
 
     [Fact]
+    public void ACutOffDownloadResumesTrackingAndABookWithoutItsConfigIsFetchedAgain()
+    {
+        App.SignIn();
+        Application.LogCallback cutOff = (text, stack, type) =>
+        {
+            if (text == "没有该绘本，下载绘本")
+            {
+                Application.internetReachability = NetworkReachability.NotReachable;
+            }
+        };
+        Application.logMessageReceived += cutOff;
+        try
+        {
+            App.See(Isbn + "_1");
+            Assert.True(App.Until(() => App.Logged("www download error")));
+            Assert.True(App.Until(() => Jobs.CloudRunning(), 1));
+            Assert.False(Directory.Exists(Path.Combine(App.DataPath, Isbn)));
+        }
+        finally
+        {
+            Application.logMessageReceived -= cutOff;
+        }
+
+        Jobs.SignInAgain();
+        App.ReadBook(Isbn);
+        string config = Path.Combine(App.DataPath, Isbn, Isbn, "config.json");
+        File.Delete(config);
+        Jobs.SignInAgain();
+        App.ReadBook(Isbn);
+        Assert.True(App.Logged("该书籍jsonp配置表存在错误！"));
+        Assert.True(File.Exists(config));
+    }
+
+    [Fact]
     public void APageSeenPlaysItsSegmentWhileTheMascotReads()
     {
         App.SignIn();
@@ -247,6 +300,12 @@ public class BookTests
         Assert.True(App.Until(() => App.Count("[audio] 2300000000001") == 3, 6));
         Transform left = App.Find(pic + "leftPic").transform;
         Assert.True(App.Until(() => left.localScale.x > 1.2f, 2));
+
+        // Another card book seen mid-animation stops it at the cards' own size.
+        Transform right = App.Find(pic + "rightPic").transform;
+        App.See("2300000000002_1");
+        Assert.Equal(1, left.localScale.x);
+        Assert.False(App.Until(() => left.localScale.x != 1 || right.localScale.x != 1, 1.5f));
     }
 
     [Fact]
@@ -392,7 +451,13 @@ public class ModelTests
         panel.Found(Book + "_9");
         Assert.True(App.Logged("找不到该卡片数据————————" + Book + "_9"));
         panel.TestDown();
-        Assert.NotNull(panel.GoModel.transform.Find(Book + "_2(Clone)"));
+        Transform apple = panel.GoModel.transform.Find(Book + "_2(Clone)");
+        Assert.NotNull(apple);
+
+        // An unknown card leaves the shown model working.
+        panel.Found(Book + "_9");
+        App.Tap("MainPanel/LowPanel/ModelScanPanel/anim_bt");
+        Assert.True(apple.GetChild(0).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("anim"));
     }
 }
 
@@ -454,9 +519,19 @@ public class BarcodeTests
     public void ABarcodeOfAnotherBookIsNotYetSupportedAndBackReturns()
     {
         Assert.Equal("还不能识别这本书，已经将此数据发送给官方，并会尽快支持。", Scan("isbn-9787111111115.png"));
+        // The next book scanned gets its own answer, not the last one's.
+        WebCamTexture.Picture = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "isbn-9787000000001.png");
+        App.Tap("BookCityPanel/city/scan");
+        Assert.True(App.Until(() => App.Text("BookCityPanel/tip") == "找到这本书了，放心阅读吧！"));
         App.Tap("BookCityPanel/city/scan");
         App.Tap("BookCityPanel/scanner/back");
         Assert.True(App.Find("BookCityPanel/city").activeSelf && !App.Find("BookCityPanel/scanner").activeSelf);
+
+        // Offline no reply comes: the code read is checked once, not every frame.
+        Application.internetReachability = NetworkReachability.NotReachable;
+        App.Tap("BookCityPanel/city/scan");
+        PlayerLoop.Run(2.5f);
+        Assert.Equal(1, App.Count("www http request error"));
     }
 }
 

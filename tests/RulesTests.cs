@@ -39,6 +39,14 @@ public class TimingRules
         Assert.Equal(0, old);
         Assert.Equal(1, now);
         Assert.True(newAt - start >= 1.98f, "fired at the new time, not the old one: " + (newAt - start));
+
+        // A callback may add its own key again.
+        int again = 0;
+        Action repeat = null;
+        repeat = () => { if (++again < 2) Timing.Instance.AddTimingEvent("again", 0.5f, repeat); };
+        Timing.Instance.AddTimingEvent("again", 0.5f, repeat);
+        RunUntil(Time.time + 3);
+        Assert.Equal(2, again);
     }
 
     [Fact]

@@ -197,6 +197,8 @@ namespace UnityEngine
 
         public void Play() { Refresh(); }
 
+        public void Stop() { }
+
         // Bottom row first, as Unity gives it. The array is shared between calls for the same picture.
         public Color32[] GetPixels32() { return Refresh().Pixels; }
 
