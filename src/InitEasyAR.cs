@@ -40,9 +40,7 @@ public class InitEasyAR : MonoBehaviour
 
         ARBuilder.Instance.InitializeEasyAR(key);
         ARBuilder.Instance.EasyBuild();
-        // -1 is Unity's SleepTimeout.NeverSleep, which keeps the screen on while the camera is in
-        // use.
-        Screen.sleepTimeout = -1;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
         IsBuild = true;
         _firstRePicParent = new GameObject("FirstPicTarget");
     }
@@ -97,8 +95,7 @@ public class InitEasyAR : MonoBehaviour
         // subfolders, and every .json file found is merged.
         if (path.EndsWith(".json"))
         {
-            List<ImageTarget> list = new List<ImageTarget>();
-            list = ImageTargetBaseBehaviour.LoadListFromJsonFile(path, StorageType.Absolute);
+            List<ImageTarget> list = ImageTargetBaseBehaviour.LoadListFromJsonFile(path, StorageType.Absolute);
             _totalTargetList.AddRange(list);
         }
         else
@@ -106,8 +103,7 @@ public class InitEasyAR : MonoBehaviour
             string[] files = Directory.GetFiles(path, "*.json", SearchOption.AllDirectories);
             for (int i = 0; i < files.Length; i++)
             {
-                List<ImageTarget> list = new List<ImageTarget>();
-                list = ImageTargetBaseBehaviour.LoadListFromJsonFile(files[i], StorageType.Absolute);
+                List<ImageTarget> list = ImageTargetBaseBehaviour.LoadListFromJsonFile(files[i], StorageType.Absolute);
                 _totalTargetList.AddRange(list);
             }
         }
@@ -130,7 +126,7 @@ public class InitEasyAR : MonoBehaviour
             // The tracker is looked up once, from the child "LocalImageTracker".
             _ARTracker = transform.Find("LocalImageTracker").GetComponent<ImageTrackerBehaviour>();
         }
-        foreach (ImageTarget imgTarget in _totalTargetList.Where(t => t.IsValid).OfType<ImageTarget>())
+        foreach (ImageTarget imgTarget in _totalTargetList.Where(t => t.IsValid))
         {
             CreatTarget(imgTarget.Name, out easyTarget);
             easyTarget.Bind(_ARTracker);
@@ -166,8 +162,7 @@ public class InitEasyAR : MonoBehaviour
 
     public void InitFirstPicTargets(string json)
     {
-        List<ImageTarget> list = new List<ImageTarget>();
-        list = ImageTargetBaseBehaviour.LoadListFromJsonString(json, StorageType.Absolute);
+        List<ImageTarget> list = ImageTargetBaseBehaviour.LoadListFromJsonString(json, StorageType.Absolute);
         int num = list.Count;
         Log.Debug("总共封面识别图:" + num);
         _firstPicTargetList.AddRange(list);
@@ -176,7 +171,7 @@ public class InitEasyAR : MonoBehaviour
             _ARTracker = transform.Find("LocalImageTracker").GetComponent<ImageTrackerBehaviour>();
         }
         EasyFirstImageTargetBehaviour etarget;
-        foreach (ImageTarget imgTarget in list.Where(t => t.IsValid).OfType<ImageTarget>())
+        foreach (ImageTarget imgTarget in list.Where(t => t.IsValid))
         {
             CreatFirstPicTarget(imgTarget.Name, out etarget);
             etarget.Bind(_ARTracker);

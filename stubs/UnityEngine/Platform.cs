@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): the phone itself - Application, Screen, PlayerPrefs, Debug, Input.
+// Stand-in for the Unity engine (UnityEngine): the phone itself - Application, Screen, SleepTimeout, PlayerPrefs, Debug, Input.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -83,6 +83,11 @@ namespace UnityEngine
         public static int height { get { return Landscape ? 1080 : 1920; } }
         public static ScreenOrientation orientation { get { return _orientation; } set { _orientation = value; } }
         public static int sleepTimeout { get; set; }
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
     }
 
     // Kept in <persistentDataPath>/playerprefs.txt, one "s:key=value" or "i:key=value" a line, key and value
