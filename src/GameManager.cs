@@ -311,7 +311,7 @@ public class GameManager : UnitySingleton<GameManager> {
         UnitySingleton<WWWUtils>.Instance.SendHttpRequest(Constant.HTTP_GET_BOOK_ALL_RES, form,
         delegate(int code, JsonData json)
         {
-            if (code == 1000)
+            if (code == (int)Constant.code.成功)
             {
                 //本地有该书
                 if (isExistBook(_curCloudIsbn))
@@ -583,7 +583,7 @@ public class GameManager : UnitySingleton<GameManager> {
         UnitySingleton<WWWUtils>.Instance.SendHttpRequest(Constant.HTTP_GET_BOOK_FIRST_PIC, form,
             delegate(int code, JsonData json)
             {
-                if (code == 1000)
+                if (code == (int)Constant.code.成功)
                 {
                     UnitySingleton<WWWUtils>.Instance.DownLoad(Constant.DATA_URL + json["data"]["faceImg"].ToString(), delegate(WWW www)
                     {

@@ -235,7 +235,7 @@ public class QRCodeScanning : MonoBehaviour {
             // tip.
             BookCityPanel.ReturnCityPanel();
             OnDestroy();
-            if (code == 1000)
+            if (code == (int)Constant.code.成功)
             {
                 // Compares against the string form of the JSON boolean.
                 if (json["data"].ToString().Equals("True"))
