@@ -249,16 +249,16 @@ public class MainPanel : MonoBehaviour {
 				return;
 			}
 
-			// The int overload of Random.Range excludes the upper bound, so ttt is 1, 2 or 3.
+			// The int overload of Random.Range excludes the upper bound, so reaction is 1, 2 or 3.
 			// Variant 2 is kept for Book mode only, and other modes get 3 instead.
-			int ttt = Random.Range(1, 4);
-			if(ttt == 2 && UnitySingleton<GameManager>.Instance.GetCurrentBookType() != BookInfo.Type.Book){
-				ttt = 3;
+			int reaction = Random.Range(1, 4);
+			if(reaction == 2 && UnitySingleton<GameManager>.Instance.GetCurrentBookType() != BookInfo.Type.Book){
+				reaction = 3;
 			}
-			_armatureExp.animation.Play ("expression_fk" + ttt);
+			_armatureExp.animation.Play ("expression_fk" + reaction);
 			// The click lock is released only when the reaction sound ends, so taps during the
 			// sound are ignored.
-			UnitySingleton<AudioManager>.Instance.PlaySound (Resources.Load<AudioClip>("Audio/anim/fk" + ttt), () => {
+			UnitySingleton<AudioManager>.Instance.PlaySound (Resources.Load<AudioClip>("Audio/anim/fk" + reaction), () => {
 				_bAnimIsClicked = false;
 			});
 			break;
