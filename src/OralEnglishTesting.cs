@@ -79,7 +79,7 @@ public class OralEnglishTesting : MonoBehaviour
         //音频格式为PCM格式16位有符号整数
         byte[] outData = new byte[samples.Length * 2];
         //值范围
-        int rescaleFactor = 32767;
+        int rescaleFactor = short.MaxValue;
         for (int i = 0; i < samples.Length; i++)
         {
             short temshort = (short)(samples[i] * rescaleFactor);
