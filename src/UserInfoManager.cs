@@ -142,7 +142,7 @@ public class UserInfoManager : Singleton<UserInfoManager>
     }
 
     /// <summary>
-    /// 还原信独书服版本
+    /// 缓存绘本的版本
     /// </summary>
     /// <param name="isbn"></param>
     /// <param name="version"></param>
@@ -163,7 +163,7 @@ public class UserInfoManager : Singleton<UserInfoManager>
     }
 
     /// <summary>
-    /// 还原信独书本版本
+    /// 获取已缓存的绘本版本
     /// </summary>
     /// <param name="isbn"></param>
     /// <returns></returns>
