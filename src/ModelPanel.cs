@@ -64,7 +64,7 @@ public class ModelPanel : MonoBehaviour
 
     ModelInfo _otherInfo;
 
-    Dictionary<string, ModelInfo> _ModelLevelDc = new Dictionary<string, ModelInfo>();
+    Dictionary<string, ModelInfo> _modelDc = new Dictionary<string, ModelInfo>();
 
     bool _initControl;
 
@@ -713,9 +713,9 @@ public class ModelPanel : MonoBehaviour
     {
         // Keys are stored in lowercase, so the lookup is case-insensitive.
         letter = letter.ToLower();
-        if (_ModelLevelDc.ContainsKey(letter))
+        if (_modelDc.ContainsKey(letter))
         {
-            return _ModelLevelDc[letter];
+            return _modelDc[letter];
         }
 
         return null;
@@ -727,7 +727,7 @@ public class ModelPanel : MonoBehaviour
     /// </summary>
     public ModelInfo GetModelInfoByIsbn(string isbn)
     {     
-        foreach (ModelInfo info in _ModelLevelDc.Values)
+        foreach (ModelInfo info in _modelDc.Values)
         {
             if (info.IsbnList != null)
             {
@@ -862,7 +862,7 @@ public class ModelPanel : MonoBehaviour
                 info.IsbnList = strs[9].ToLower().Split(new char[] { '|' });
             }
 
-            _ModelLevelDc.Add(info.Letter, info);
+            _modelDc.Add(info.Letter, info);
             ModelTestInfoList.Add(info);
         }
     }
